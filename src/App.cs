@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace IU_LogDataRS
+{
+    /// <summary>
+    /// Empty subclass of the WPF Application; it adds no startup logic of its own.
+    /// </summary>
+    public class App : System.Windows.Application
+    {
+    }
+}
