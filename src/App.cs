@@ -5,7 +5,7 @@ namespace IU_LogDataRS
     /// <summary>
     /// Empty subclass of the WPF Application; it adds no startup logic of its own.
     /// </summary>
-    public class App : System.Windows.Application
+    public partial class App : System.Windows.Application
     {
     }
 }

@@ -88,9 +88,9 @@ namespace IU_LogDataRS.PanelsGraph
 
             masterPane.Add(paneD);
             masterPane.Add(paneP);
-            // ExplicitCol stacks the panes in one column in the order they were added, so depth
+            // SingleColumn stacks the panes in one column in the order they were added, so depth
             // sits above pressure.
-            masterPane.SetLayout(g, PaneLayout.ExplicitCol);
+            masterPane.SetLayout(g, PaneLayout.SingleColumn);
 
             zedGraph.AxisChange();
             zedGraph.Invalidate();
