@@ -709,8 +709,8 @@ using IU_LogDataRS.Properties;
             Array.Copy(logData, 20, rec_rsData, 4, sizeof(UInt32));
             Array.Copy(logData, 24, rec_rsData, 8, sizeof(UInt32));
             Array.Copy(logData, 28, rec_rsData, 12, sizeof(UInt16));
-            rec_rsData[12] = logData[30];
-            rec_rsData[12] = logData[31];
+            rec_rsData[14] = logData[30];
+            rec_rsData[15] = logData[31];
             Array.Copy(logData, 32, rec_rsData, 16, sizeof(UInt32)); 
 
             AppendRecordLRS();
