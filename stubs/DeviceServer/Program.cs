@@ -31,6 +31,7 @@ namespace DeviceServer
         static void Main(string[] args)
         {
             int port = Arg(args, 0, 5000);
+            int sensor = Arg(args, 5, 1);
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("Listening on 127.0.0.1:{0}", port);
@@ -42,7 +43,7 @@ namespace DeviceServer
                     Console.WriteLine("Connected: {0}", client.RemoteEndPoint);
                     try
                     {
-                        Serve(client, args);
+                        Serve(client, args, sensor);
                     }
                     catch (SocketException ex)
                     {
@@ -53,7 +54,7 @@ namespace DeviceServer
             }
         }
 
-        static void Serve(Socket client, string[] args)
+        static void Serve(Socket client, string[] args, int sensor)
         {
             client.NoDelay = true;
             Stopwatch sinceConnect = Stopwatch.StartNew();
@@ -85,7 +86,7 @@ namespace DeviceServer
                 // One packet per tick, as the program decodes one receive as one packet. After the
                 // trip packet the data pauses for a second, so that the program's 500 ms display
                 // timer finds the trip packet as the last one received.
-                byte[] packet = tripRequested ? TripPacket(args) : DataPacket(args, sinceConnect.Elapsed.TotalSeconds);
+                byte[] packet = tripRequested ? TripPacket(args, sensor) : DataPacket(sensor, sinceConnect.Elapsed.TotalSeconds);
                 client.Send(Encoding.ASCII.GetBytes(Convert.ToBase64String(packet) + "\r\n"));
                 Thread.Sleep(tripRequested ? 1000 : 100);
             }
@@ -96,13 +97,13 @@ namespace DeviceServer
             return (int)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
         }
 
-        static byte[] TripPacket(string[] args)
+        static byte[] TripPacket(string[] args, int sensor)
         {
             byte[] packet = new byte[76];
             BitConverter.GetBytes(SIGNATURE_V5x).CopyTo(packet, 0);
             packet[4] = ET_WIFI_PAR22;
             packet[6] = SCALE_TENSION;
-            BitConverter.GetBytes((ushort)Arg(args, 5, 1)).CopyTo(packet, 14);
+            BitConverter.GetBytes((ushort)sensor).CopyTo(packet, 14);
             BitConverter.GetBytes(Arg(args, 1, 101)).CopyTo(packet, 16);
             BitConverter.GetBytes(Arg(args, 2, 7)).CopyTo(packet, 32);
             BitConverter.GetBytes(UnixTime()).CopyTo(packet, 48);
@@ -113,7 +114,7 @@ namespace DeviceServer
             return packet;
         }
 
-        static byte[] DataPacket(string[] args, double seconds)
+        static byte[] DataPacket(int sensor, double seconds)
         {
             float depth = (float)(seconds * SPEED_M_PER_HOUR / 3600);
 
@@ -129,7 +130,6 @@ namespace DeviceServer
             BitConverter.GetBytes((ushort)SPEED_M_PER_HOUR).CopyTo(packet, 28);
             packet[30] = depth > MAX_DEPTH ? RA_DEPTH : (byte)0;
 
-            int sensor = Arg(args, 5, 1);
             if (sensor == 1)
             {
                 // Pressure in kPa: the atmosphere plus a column of water as deep as the device.
