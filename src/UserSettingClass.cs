@@ -60,6 +60,7 @@ namespace IU_LogDataRS
 
             Settings.Default.path_IU_Data_LRS = path_IU_Data_LRS;
             Settings.Default.path_IU_Data_SAD = path_IU_Data_SAD;
+            Settings.Default.path_IU_Data_BIN = path_IU_Data_BIN;
             
             Settings.Default.check_AutoSaveLRS = check_AutoSaveLRS;
             Settings.Default.check_AutoSaveSAD = check_AutoSaveSAD;

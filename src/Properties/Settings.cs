@@ -3,8 +3,8 @@ using System.Configuration;
 namespace IU_LogDataRS.Properties
 {
     /// <summary>
-    /// The program's settings: the user-scoped ones are saved per user, the folders under the data
-    /// root are fixed.
+    /// The program's settings: the user-scoped ones are saved per user, the LOG folder and the two
+    /// root folders are fixed.
     /// </summary>
     public sealed class Settings : ApplicationSettingsBase
     {
@@ -79,11 +79,12 @@ namespace IU_LogDataRS.Properties
             set { this["path_IU_Data_SAD"] = value; }
         }
 
-        [ApplicationScopedSetting]
+        [UserScopedSetting]
         [DefaultSettingValue(@"C:\Impulse-U\Data\BIN")]
         public string path_IU_Data_BIN
         {
             get { return (string)this["path_IU_Data_BIN"]; }
+            set { this["path_IU_Data_BIN"] = value; }
         }
 
         [ApplicationScopedSetting]

@@ -17,6 +17,7 @@ public class UserSettingClassTests
         applied.WiFi_Port = 6123;
         applied.path_IU_Data_LRS = "lrs-folder";
         applied.path_IU_Data_SAD = "sad-folder";
+        applied.path_IU_Data_BIN = "bin-folder";
         applied.check_AutoSaveLRS = true;
         applied.check_AutoSaveSAD = true;
         applied.DisplaySensPressure = DisplayValuePressure.DISPLAY_ATM;
@@ -30,6 +31,7 @@ public class UserSettingClassTests
         Assert.Equal(6123, loaded.WiFi_Port);
         Assert.Equal("lrs-folder", loaded.path_IU_Data_LRS);
         Assert.Equal("sad-folder", loaded.path_IU_Data_SAD);
+        Assert.Equal("bin-folder", loaded.path_IU_Data_BIN);
         Assert.True(loaded.check_AutoSaveLRS);
         Assert.True(loaded.check_AutoSaveSAD);
         Assert.Equal(DisplayValuePressure.DISPLAY_ATM, loaded.DisplaySensPressure);
