@@ -95,9 +95,8 @@ namespace IU_LogDataRS
             else if (CurrentPanel == TypePanelOptions.PANEL_WiFi)
             {
                 // If the port text does not parse, the box turns red and nothing is saved, not
-                // even the IP that was already assigned to the settings object.
+                // even the IP, which is assigned to the settings object only with the port.
                 int portVal = 0;
-                mainWnd.userSettings.WiFi_IP = txtServerIP.Text;
                 try
                 {
                     portVal = System.Convert.ToInt32(txtServerPort.Text);
@@ -109,6 +108,7 @@ namespace IU_LogDataRS
                     return;
                 }
                 txtServerPort.Background = Brushes.White;
+                mainWnd.userSettings.WiFi_IP = txtServerIP.Text;
                 mainWnd.userSettings.WiFi_Port = portVal;
             }
             // сохраняем значения

@@ -67,7 +67,8 @@ namespace IU_LogDataRS.PanelsGraph
 
             // включить синхронизацию осей //
             zedGraph.IsSynchronizeXAxes = true;
-            // The Graphics object is needed only for SetLayout to measure the panes.
+            // The Graphics object is needed only for SetLayout to measure the panes, and is
+            // disposed right after it.
             g = System.Drawing.Graphics.FromHwnd(new WindowInteropHelper(this).Handle);
             
             paneD = new GraphPane();
@@ -91,6 +92,7 @@ namespace IU_LogDataRS.PanelsGraph
             // SingleColumn stacks the panes in one column in the order they were added, so depth
             // sits above pressure.
             masterPane.SetLayout(g, PaneLayout.SingleColumn);
+            g.Dispose();
 
             zedGraph.AxisChange();
             zedGraph.Invalidate();
