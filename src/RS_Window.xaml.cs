@@ -72,6 +72,9 @@ using IU_LogDataRS.Properties;
         int nBytesRec = 0;
 
         static byte[] logData = new byte[4096];
+        // Held while a packet is decoded and parsed, and while TimerIndicator_Tick or a depth
+        // record save reads what it left, so neither side sees the other half done.
+        readonly object lockRecData = new object();
 
         int rec_lenght = 0;
         int rec_count = 0;
@@ -258,7 +261,7 @@ using IU_LogDataRS.Properties;
             txtAlarmMaxDepth.Text = " --- ";
 
             TimerIndicator.Interval = new System.TimeSpan(0,0,0,0,500);
-            TimerIndicator.Tick += new EventHandler(TimerIndicator_Tick);
+            TimerIndicator.Tick += (sender, e) => { lock (lockRecData) { TimerIndicator_Tick(sender, e); } };
         }
 
         /// <summary>
@@ -390,10 +393,11 @@ using IU_LogDataRS.Properties;
 
             cgTen.Visibility = Visibility.Visible;
 
-            // A fresh updater is bound to the newly shown gauge. It starts at 0 until the next
-            // tension change reaches it.
+            // A fresh updater is bound to the newly shown gauge. It starts at 0, and the saved
+            // tension is reset so that the next data packet sets it, even with the same tension.
             UpdaterTen = new UpdaterGauge(0);
             cgTen.DataContext = UpdaterTen;
+            savedTen = -100;
         }
 
         private void RS_ClearDashboard()
@@ -458,7 +462,11 @@ using IU_LogDataRS.Properties;
             {
                 rs_Socket.Shutdown(SocketShutdown.Both);
                 Thread.Sleep(10);
+            }
 
+            // A socket whose connect failed or whose link dropped is closed as well.
+            if (rs_Socket != null)
+            {
                 rs_Socket.Close();
                 rs_Socket = null;
             }
@@ -478,13 +486,22 @@ using IU_LogDataRS.Properties;
                 return;
             }
 
-            status_Cnn.Text = ("Попытка соединения с прибором Импульс-У ...");
+            // A socket left by a failed connect or a dropped link is closed before a new one takes
+            // its place.
+            if (rs_Socket != null)
+            {
+                rs_Socket.Close();
+            }
 
-            IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(userSettings.WiFi_IP), userSettings.WiFi_Port);
+            status_Cnn.Text = ("Попытка соединения с прибором Импульс-У ...");
 
             try
             {
                 rs_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+                // An IP or port from the options that doesn't parse is reported like a socket
+                // error.
+                IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(userSettings.WiFi_IP), userSettings.WiFi_Port);
 
                 // Non-blocking, with an asynchronous connect. Success or failure arrives in
                 // OnConnectCallback on a pool thread.
@@ -494,7 +511,7 @@ using IU_LogDataRS.Properties;
 
                 rs_Socket.BeginConnect(remoteEP, ConnectCallback, rs_Socket);
             }
-            catch (SocketException se)
+            catch (Exception se)
             {
                 rs_Socket.Dispose();
                 rs_Socket = null;
@@ -518,10 +535,18 @@ using IU_LogDataRS.Properties;
             try
             {
                 connection = (Socket)async_res.AsyncState;
+                // A failed connect throws here with its reason.
+                connection.EndConnect(async_res);
             }
             catch (Exception ex)
             {
-                status_Err.Text = "E02: " + ex.Message;
+                this.Dispatcher.Invoke(DispatcherPriority.Background,
+                     new DispatcherOperationCallback(
+                    delegate
+                    {
+                        status_Err.Text = "E02: " + ex.Message;
+                        return null;
+                    }), null);
                 bkBrushColor = Brushes.Red;
             }
 
@@ -695,23 +720,27 @@ using IU_LogDataRS.Properties;
             RTripInfo.alarmMaxDepth = rec_alarmDepth;
 
             //------------------------------------
+            // The optional sensor value follows the jerk, at 36, since 32..35 hold the alarm
+            // state, the CCL byte and the jerk.
             if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
             {
-                RS_PressureF32 = BitConverter.ToInt32(logData, 32);
+                RS_PressureF32 = BitConverter.ToInt32(logData, 36);
             }
             else if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_SEISMIC)
             {
-                RS_Seismic16 = BitConverter.ToUInt16(logData, 32);
+                RS_Seismic16 = BitConverter.ToUInt16(logData, 36);
             }
             //------------------------------------
 
-            Array.Copy(logData, 16, rec_rsData, 0, sizeof(UInt32));
-            Array.Copy(logData, 20, rec_rsData, 4, sizeof(UInt32));
-            Array.Copy(logData, 24, rec_rsData, 8, sizeof(UInt32));
-            Array.Copy(logData, 28, rec_rsData, 12, sizeof(UInt16));
-            rec_rsData[14] = logData[30];
-            rec_rsData[15] = logData[31];
-            Array.Copy(logData, 32, rec_rsData, 16, sizeof(UInt32)); 
+            // The V52 fields are mapped into the shared 20-byte record layout as in the V3x
+            // parser, with the time at 8 and the 16-bit tension widened to 32 bits.
+            Array.Copy(logData, 8, rec_rsData, 0, sizeof(UInt32));
+            Array.Copy(logData, 12, rec_rsData, 4, sizeof(UInt32));
+            Array.Copy(BitConverter.GetBytes(rec_tension32), 0, rec_rsData, 8, sizeof(UInt32));
+            Array.Copy(logData, 16, rec_rsData, 12, sizeof(UInt16));
+            rec_rsData[14] = logData[32];
+            rec_rsData[15] = logData[33];
+            Array.Copy(logData, 36, rec_rsData, 16, sizeof(UInt32)); 
 
             AppendRecordLRS();
 
@@ -854,10 +883,12 @@ using IU_LogDataRS.Properties;
             try
             {
                 nBytesRec = connection.EndReceive(async_res);
-                // The next receive is armed before this packet is decoded, so the socket keeps
-                // listening while parsing runs. A failure to re-arm is reported through E06 rather
-                // than thrown here.
-                SetupRecieveCallback(connection);
+                // A zero-byte receive means that the device closed the connection. No receive is
+                // armed again, and the watchdog, no longer reset, shows the loss.
+                if (nBytesRec == 0)
+                {
+                    return;
+                }
 
                 // Base64 turns every 4 input characters into at most 3 bytes, so this cap keeps
                 // the decoded packet inside the 4096-byte logData. For example, 4096 / 3 = 1365
@@ -868,119 +899,122 @@ using IU_LogDataRS.Properties;
                     return;
                 }
 
-                // Resets the watchdog that TimerIndicator_Tick increments every 500 ms. Only a
-                // packet that passes the size check counts as alive.
-                wtdRecData = 0;
-                rec_count++;
-
-                rec_lenght = B64.Base64Decode(logData, rs_EncBuff, nBytesRec);
-
-                signature_IU = BitConverter.ToUInt32(logData, 0);
-                rec_TypeCmd = logData[4];
-
-                if (signature_IU == SIGNATURE_V5x)
+                lock (lockRecData)
                 {
-                    if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
+                    // Resets the watchdog that TimerIndicator_Tick increments every 500 ms. Only a
+                    // packet that passes the size check counts as alive.
+                    wtdRecData = 0;
+                    rec_count++;
+
+                    rec_lenght = B64.Base64Decode(logData, rs_EncBuff, nBytesRec);
+
+                    signature_IU = BitConverter.ToUInt32(logData, 0);
+                    rec_TypeCmd = logData[4];
+
+                    if (signature_IU == SIGNATURE_V5x)
                     {
-                        RTripInfo.signatgure_RS = SIGNATURE_V5x;
-                        ParserLogParams_V5x();
-                        // Parameter packets turn alarm repainting off. The next data packet turns
-                        // it back on.
-                        IsEnableRA = false;
-                    }
-                    else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
-                    {
-                        // While no PAR22 has been parsed, each data packet asks the device again
-                        // for the trip parameters. The data is still decoded and recorded in the
-                        // meantime.
-                        if (!IsParamsOK)
+                        if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RS_SendCommand(ET_WIFI_PAR22);
+                            RTripInfo.signatgure_RS = SIGNATURE_V5x;
+                            ParserLogParams_V5x();
+                            // Parameter packets turn alarm repainting off. The next data packet turns
+                            // it back on.
+                            IsEnableRA = false;
                         }
-                        ParserLogData_V5x();
-
-                        // The conversion runs after the parser, because the parser overwrites
-                        // RS_PressureF32 with the raw value for every packet.
-                        if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                        else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
                         {
-                            ConvertPressure();
-                        }
+                            // While no PAR22 has been parsed, each data packet asks the device again
+                            // for the trip parameters. The data is still decoded and recorded in the
+                            // meantime.
+                            if (!IsParamsOK)
+                            {
+                                RS_SendCommand(ET_WIFI_PAR22);
+                            }
+                            ParserLogData_V5x();
 
-                        IsEnableRA = true;
+                            // The conversion runs after the parser, because the parser overwrites
+                            // RS_PressureF32 with the raw value for every packet.
+                            if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                            {
+                                ConvertPressure();
+                            }
+
+                            IsEnableRA = true;
+                        }
                     }
-                }
-                else if (signature_IU == SIGNATURE_A5)
-                {
-                    if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
+                    else if (signature_IU == SIGNATURE_A5)
                     {
-                        RTripInfo.signatgure_RS = SIGNATURE_V3x;
-                        ParserLogParams_V3x();
-                        IsEnableRA = false;
-                    }
-                    else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
-                    {
-                        if (!IsParamsOK)
+                        if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RS_SendCommand(ET_WIFI_PAR22);
+                            RTripInfo.signatgure_RS = SIGNATURE_V3x;
+                            ParserLogParams_V3x();
+                            IsEnableRA = false;
                         }
-                        ParserLogData_V3x();
-
-                        if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                        else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
                         {
-                            ConvertPressure();
-                        }
+                            if (!IsParamsOK)
+                            {
+                                RS_SendCommand(ET_WIFI_PAR22);
+                            }
+                            ParserLogData_V3x();
 
-                        IsEnableRA = true;
+                            if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                            {
+                                ConvertPressure();
+                            }
+
+                            IsEnableRA = true;
+                        }
                     }
-                }
-                else if (signature_IU == SIGNATURE_V52)
-                {
-                    if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
+                    else if (signature_IU == SIGNATURE_V52)
                     {
-                        RTripInfo.signatgure_RS = SIGNATURE_V52;
-                        ParserLogParams_V52();
-                        IsEnableRA = false;
-                    }
-                    else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
-                    {
-                        if (!IsParamsOK)
+                        if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RS_SendCommand(ET_WIFI_PAR22);
+                            RTripInfo.signatgure_RS = SIGNATURE_V52;
+                            ParserLogParams_V52();
+                            IsEnableRA = false;
                         }
-                        ParserLogData_V52();
-
-                        if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                        else if (rec_TypeCmd == ET_WIFI_DAT44)                      // Data
                         {
-                            ConvertPressure();
+                            if (!IsParamsOK)
+                            {
+                                RS_SendCommand(ET_WIFI_PAR22);
+                            }
+                            ParserLogData_V52();
+
+                            if (RTripInfo.TypeOptSensor == TypeOptionalSensors.SENSOR_PRESSURE)
+                            {
+                                ConvertPressure();
+                            }
+
+                            IsEnableRA = true;
                         }
-
-                        IsEnableRA = true;
                     }
-                }
 
-                // The mark is latched in savedrec_mmark until the next tick paints it red.
-                // MMarkCount keeps growing for the whole session and is never reset.
-                if (rec_mmark > 0)
-                {
-                    savedrec_mmark = 119;
-                    this.MMarkCount++;
-                }
-
-                // One depth line is written per change of the wall-clock second, for example
-                // "09:05:07\t123.45". Packets within the same second are skipped. Seconds with no
-                // packet leave no line.
-                if (IsEnableSAD)
-                {
-                    txtDT = DateTime.Now;
-                    if (txtSec_Saved != txtDT.Second)
+                    // The mark is latched in savedrec_mmark until the next tick paints it red.
+                    // MMarkCount keeps growing for the whole session and is never reset.
+                    if (rec_mmark > 0)
                     {
-                        txtSec_Saved = txtDT.Second;
+                        savedrec_mmark = 119;
+                        this.MMarkCount++;
+                    }
 
-                        //
-                        // Глубина спуска прибора
-                        //
-                        sbSAD_Depth.AppendFormat("{0:d02}:{1:d02}:{2:d02}\t{3:f2}\r\n",
-                            txtDT.Hour, txtDT.Minute, txtDT.Second, RS_DepthF32);
+                    // One depth line is written per change of the wall-clock second, for example
+                    // "09:05:07\t123.45". Packets within the same second are skipped. Seconds with no
+                    // packet leave no line.
+                    if (IsEnableSAD)
+                    {
+                        txtDT = DateTime.Now;
+                        if (txtSec_Saved != txtDT.Second)
+                        {
+                            txtSec_Saved = txtDT.Second;
+
+                            //
+                            // Глубина спуска прибора
+                            //
+                            sbSAD_Depth.AppendFormat("{0:d02}:{1:d02}:{2:d02}\t{3:f2}\r\n",
+                                txtDT.Hour, txtDT.Minute, txtDT.Second, RS_DepthF32);
+                        }
                     }
                 }
             }
@@ -994,6 +1028,16 @@ using IU_LogDataRS.Properties;
                         txtIndicator_WiFi.Background = Brushes.Red;
                         return null;
                     }), null);
+            }
+            finally
+            {
+                // The next receive is armed only once this packet has been decoded, so it can't
+                // overwrite rs_EncBuff meanwhile. A failure to re-arm is reported through E06
+                // rather than thrown here.
+                if (nBytesRec > 0)
+                {
+                    SetupRecieveCallback(connection);
+                }
             }
         }
 
@@ -1770,7 +1814,8 @@ using IU_LogDataRS.Properties;
         {
             Int32 ix_file = RS_GetIndexFileLRS();
 
-            String strYear = RTripInfo.dt_RTrip.Year.ToString();
+            // At least two digits, so a trip start that was never shown (year 1) gives "01".
+            String strYear = RTripInfo.dt_RTrip.Year.ToString("d2");
             Char ch1 = strYear[strYear.Length - 1];
             Char ch2 = strYear[strYear.Length - 2];
 
@@ -1870,7 +1915,7 @@ using IU_LogDataRS.Properties;
 
             Int32 ix_file = RS_GetIndexFileSAD();
 
-            String strYear = RTripInfo.dt_RTrip.Year.ToString();
+            String strYear = RTripInfo.dt_RTrip.Year.ToString("d2");
             Char ch1 = strYear[strYear.Length - 1];
             Char ch2 = strYear[strYear.Length - 2];
 
@@ -1884,16 +1929,20 @@ using IU_LogDataRS.Properties;
 
             FileInfo TxtFile = new FileInfo(sbFilename_Txt.ToString());
 
-            using (System.IO.StreamWriter outfile = TxtFile.CreateText())
+            // Held so that no depth line is appended between the write and the clearing.
+            lock (lockRecData)
             {
-                outfile.Write(strTxtVersion);
-                outfile.Write(this.sbSAD_DT.ToString());
-                outfile.Write(sbSAD_Depth.ToString());
-            }
+                using (System.IO.StreamWriter outfile = TxtFile.CreateText())
+                {
+                    outfile.Write(strTxtVersion);
+                    outfile.Write(this.sbSAD_DT.ToString());
+                    outfile.Write(sbSAD_Depth.ToString());
+                }
             
-            // Only the depth lines are cleared. The header line in sbSAD_DT stays until the next
-            // start, so a later save repeats it above the new lines.
-            this.sbSAD_Depth.Length = 0;
+                // Only the depth lines are cleared. The header line in sbSAD_DT stays until the next
+                // start, so a later save repeats it above the new lines.
+                this.sbSAD_Depth.Length = 0;
+            }
 
             MessageBox.Show("Данные сохранены в файле:\n" + sbFilename_Txt.ToString());
         }
@@ -2144,15 +2193,18 @@ using IU_LogDataRS.Properties;
 
                 FileInfo TxtFile = new FileInfo(sbFilename_Txt.ToString());
 
-                using (System.IO.StreamWriter outfile = TxtFile.CreateText())
+                lock (lockRecData)
                 {
-                    outfile.Write(strTxtVersion);
-                    outfile.Write(this.sbSAD_DT.ToString());
-                    outfile.Write(sbSAD_Depth.ToString());
-                }
+                    using (System.IO.StreamWriter outfile = TxtFile.CreateText())
+                    {
+                        outfile.Write(strTxtVersion);
+                        outfile.Write(this.sbSAD_DT.ToString());
+                        outfile.Write(sbSAD_Depth.ToString());
+                    }
 
-                // Clears the depth lines after the export, just like SaveFileSAD.
-                this.sbSAD_Depth.Length = 0;
+                    // Clears the depth lines after the export, just like SaveFileSAD.
+                    this.sbSAD_Depth.Length = 0;
+                }
 
                 MessageBox.Show("Данные сохранены в файле:\n" + sbFilename_Txt.ToString());
             }
