@@ -883,18 +883,13 @@ using IU_LogDataRS.Properties;
             try
             {
                 nBytesRec = connection.EndReceive(async_res);
-                // A zero-byte receive means that the device closed the connection. No receive is
-                // armed again, and the watchdog, no longer reset, shows the loss.
-                if (nBytesRec == 0)
-                {
-                    return;
-                }
 
                 // Base64 turns every 4 input characters into at most 3 bytes, so this cap keeps
                 // the decoded packet inside the 4096-byte logData. For example, 4096 / 3 = 1365
-                // and 1365 * 4 = 5460 characters decode to at most 4095 bytes. Larger or negative
-                // counts drop the packet without touching any state.
-                if (nBytesRec < 0 || nBytesRec > (logData.Length / 3) * 4)
+                // and 1365 * 4 = 5460 characters decode to at most 4095 bytes. Larger counts drop
+                // the packet without touching any state, and so does a zero count, which means
+                // that the device closed the connection: the watchdog, no longer reset, shows it.
+                if (nBytesRec <= 0 || nBytesRec > (logData.Length / 3) * 4)
                 {
                     return;
                 }
@@ -1032,8 +1027,8 @@ using IU_LogDataRS.Properties;
             finally
             {
                 // The next receive is armed only once this packet has been decoded, so it can't
-                // overwrite rs_EncBuff meanwhile. A failure to re-arm is reported through E06
-                // rather than thrown here.
+                // overwrite rs_EncBuff meanwhile. None is armed after a failed or zero-byte receive.
+                // A failure to re-arm is reported through E06 rather than thrown here.
                 if (nBytesRec > 0)
                 {
                     SetupRecieveCallback(connection);
