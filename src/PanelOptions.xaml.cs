@@ -63,7 +63,7 @@ namespace IU_LogDataRS
                 txtPathTXT.Text = mainWnd.userSettings.path_IU_Data_SAD;
 
                 chBox_AutoSaveLRS.IsChecked = mainWnd.userSettings.check_AutoSaveLRS;
-                chBox_AutoSaveSDA.IsChecked = mainWnd.userSettings.check_AutoSaveSAD;
+                chBox_AutoSaveSAD.IsChecked = mainWnd.userSettings.check_AutoSaveSAD;
                 panel_Locate.Visibility = Visibility.Visible;
             }
             else if(CurrentPanel == TypePanelOptions.PANEL_WiFi)
@@ -90,7 +90,7 @@ namespace IU_LogDataRS
                 mainWnd.userSettings.path_IU_Data_LRS = txtPathLRS.Text;
                 mainWnd.userSettings.path_IU_Data_SAD = txtPathTXT.Text;
                 mainWnd.userSettings.check_AutoSaveLRS = chBox_AutoSaveLRS.IsChecked.Value;
-                mainWnd.userSettings.check_AutoSaveSAD = chBox_AutoSaveSDA.IsChecked.Value;
+                mainWnd.userSettings.check_AutoSaveSAD = chBox_AutoSaveSAD.IsChecked.Value;
             }
             else if (CurrentPanel == TypePanelOptions.PANEL_WiFi)
             {

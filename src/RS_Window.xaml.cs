@@ -910,7 +910,7 @@ using IU_LogDataRS.Properties;
                     {
                         if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RTripInfo.signatgure_RS = SIGNATURE_V5x;
+                            RTripInfo.signature_RS = SIGNATURE_V5x;
                             ParserLogParams_V5x();
                             // Parameter packets turn alarm repainting off. The next data packet turns
                             // it back on.
@@ -941,7 +941,7 @@ using IU_LogDataRS.Properties;
                     {
                         if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RTripInfo.signatgure_RS = SIGNATURE_V3x;
+                            RTripInfo.signature_RS = SIGNATURE_V3x;
                             ParserLogParams_V3x();
                             IsEnableRA = false;
                         }
@@ -965,7 +965,7 @@ using IU_LogDataRS.Properties;
                     {
                         if ((rec_TypeCmd == ET_WIFI_PAR11) || (rec_TypeCmd == ET_WIFI_PAR22))
                         {
-                            RTripInfo.signatgure_RS = SIGNATURE_V52;
+                            RTripInfo.signature_RS = SIGNATURE_V52;
                             ParserLogParams_V52();
                             IsEnableRA = false;
                         }
@@ -1824,7 +1824,7 @@ using IU_LogDataRS.Properties;
             Byte[] bytes_Signatura = BitConverter.GetBytes(SIGNATURE_RS60);
             // Holds the signature recorded when parameters were parsed. An A5 stream is recorded
             // as SIGNATURE_V3x, not as A5.
-            Byte[] bytes_Factory = BitConverter.GetBytes(RTripInfo.signatgure_RS);
+            Byte[] bytes_Factory = BitConverter.GetBytes(RTripInfo.signature_RS);
 
             Byte[] bytes_Time1970 = BitConverter.GetBytes(1635017060);
 

@@ -9,7 +9,7 @@ namespace IU_LogDataRS
     public class RoundTripInfoClass
     {
         // подпись файла
-        public UInt32 signatgure_RS { get; set; } //4
+        public UInt32 signature_RS { get; set; } //4
         // номер прибора
         public UInt32 numDevice { get; set; } //4
         // время начала каротажа

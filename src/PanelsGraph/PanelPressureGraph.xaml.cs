@@ -124,12 +124,12 @@ namespace IU_LogDataRS.PanelsGraph
                 valDepth.RemoveAt(0);
             }
 
-            DrawGraphSeismic();
+            DrawGraphPressure();
             
         }
         
         // перерисовка графика
-        private void DrawGraphSeismic()
+        private void DrawGraphPressure()
         {
             double x = 0;
             double s = 0;
