@@ -219,7 +219,7 @@ using IU_LogDataRS.Properties;
         /// Preallocated for 16 Mi characters, so a long per-second record grows without
         /// reallocating.
         /// </summary>
-        StringBuilder sbSAD_Depth = new StringBuilder((int)RS_Window.MAX_LOGDATA_SIZE1);
+        StringBuilder sbSAD_Depth = new StringBuilder(MAX_LOGDATA_SIZE1);
 
         private int  txtSec_Saved = 0;
         private DateTime txtDT;
@@ -626,7 +626,7 @@ using IU_LogDataRS.Properties;
 
             rec_alarmTen   = BitConverter.ToInt32(logData, 32);
             rec_alarmDepth = BitConverter.ToInt32(logData, 36);
-            rec_state_RA   = (int)logData[40];
+            rec_state_RA   = logData[40];
             rec_move_CCL   = logData[41];
             rec_DTen16     = BitConverter.ToInt16(logData, 42);
 
@@ -1279,8 +1279,6 @@ using IU_LogDataRS.Properties;
             {
                 strSend = "XD44\r\n";
             }
-
-            Int32 nstrSend = strSend.Length;
 
             if (rs_Socket == null)
             {
@@ -2179,9 +2177,8 @@ using IU_LogDataRS.Properties;
 
             saveFile.FileName = "tmp.SAD";
 
-            // ShowDialog returns a nullable bool, and a cancelled dialog converts to false, so
-            // nothing is written.
-            if (System.Convert.ToBoolean(saveFile.ShowDialog()))
+            // A cancelled dialog writes nothing.
+            if (saveFile.ShowDialog() == true)
             {
                 sbFilename_Txt.Length = 0;
                 sbFilename_Txt.AppendFormat("{0}", saveFile.FileName);

@@ -22,7 +22,7 @@ namespace IU_LogDataRS.PanelsGraph
     /// <summary>
     /// Interaction logic for PanelPressureGraph.xaml
     /// </summary>
-    public partial class PanelPressureGraph : Window, System.Windows.Markup.IComponentConnector
+    public partial class PanelPressureGraph : Window
     {
         /// <summary>
         /// Number of 100 ms timer ticks kept on screen: 1*60*10 = 600 samples, about one minute at
@@ -140,20 +140,16 @@ namespace IU_LogDataRS.PanelsGraph
             // Old curves are cleared first, otherwise each redraw would add another curve to the
             // pane.
             paneP.CurveList.Clear();
-            double valSignalP;
             foreach (double d in valPress)
             {
-                valSignalP = (double)d;
-                listPress.Add(x, valSignalP);
+                listPress.Add(x, d);
                 x += dx;
             }
 
             paneD.CurveList.Clear();
-            double valSignalD;
             foreach (double d in valDepth)
             {
-                valSignalD = (double)d;
-                listDepth.Add(s, valSignalD);
+                listDepth.Add(s, d);
                 s += dx;
             }
 

@@ -95,11 +95,9 @@ namespace IU_LogDataRS.PanelsGraph
             paneSeismic.CurveList.Clear();
 
             list.Clear();
-            double valSignal;
             foreach (double d in valSeismic)
             {
-                valSignal = (double)d;
-                list.Add(x, valSignal); 
+                list.Add(x, d);
                 x += dx;
             }
 
