@@ -156,7 +156,7 @@ using IU_LogDataRS.Properties;
         // Слой тренд - график датчика давления
         private PanelPressureGraph pressureWnd;
 
-        byte[] rec_rsData = new byte[20];
+        byte[] rec_rsData = new byte[LOGDATA_RECORD_SIZE5x];
 
         public const int ET_WIFI_PAR11 = 0x10;
         public const int ET_WIFI_PAR22 = 0x20;
@@ -589,9 +589,7 @@ using IU_LogDataRS.Properties;
             RTripInfo.IU_Version = "Версия 3.х";
 
             RTripInfo.numDevice = BitConverter.ToUInt32(logData, 16);
-            // Offset 20 here is the value of LOGDATA_RECORD_SIZE5x, used as a plain byte position
-            // for the well number.
-            RTripInfo.numWell = BitConverter.ToUInt32(logData, LOGDATA_RECORD_SIZE5x);
+            RTripInfo.numWell = BitConverter.ToUInt32(logData, 20);
             RTripInfo.numTeam = BitConverter.ToUInt32(logData, 24);
 
             savedOptType = TypeOptionalSensors.SENSOR_NONE;
@@ -832,13 +830,13 @@ using IU_LogDataRS.Properties;
             // rs_Data holds the 96-byte header plus whole 20-byte records. That is (33554432 - 96)
             // / 20 = 1677716 records at most. Once the buffer is full, further records are dropped
             // without notice, and the live display carries on.
-            if (rec_index < 0 || rec_index + 20 > RS_Window.rs_Data.Length)
+            if (rec_index < 0 || rec_index + LOGDATA_RECORD_SIZE5x > RS_Window.rs_Data.Length)
             {
                 return;
             }
 
-            Array.Copy(rec_rsData, 0, RS_Window.rs_Data, rec_index, 20);
-            rec_index += 20;
+            Array.Copy(rec_rsData, 0, RS_Window.rs_Data, rec_index, LOGDATA_RECORD_SIZE5x);
+            rec_index += LOGDATA_RECORD_SIZE5x;
         }
 
         /// <summary>
@@ -1304,10 +1302,10 @@ using IU_LogDataRS.Properties;
             }
             else if (rec_TypeCmd == ET_WIFI_PAR22)
             {
-                // ms_time_t holds seconds since 1970 UTC, and one second is 10,000,000 ticks. For
-                // example, 86400 gives exactly one day after the epoch. The multiplier is a long,
-                // so large second counts do not overflow Int32.
-                dt_RTrip = new DateTime(ticks1970 + ms_time_t * 10000000L, DateTimeKind.Utc);
+                // ms_time_t holds seconds since 1970 UTC. For example, 86400 gives exactly one day
+                // after the epoch. TicksPerSecond is a long, so large second counts do not
+                // overflow Int32.
+                dt_RTrip = new DateTime(ticks1970 + ms_time_t * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
                 RTripInfo.ms_time_start = ms_time_t;
                 RTripInfo.dt_RTrip = dt_RTrip;
                 sbText.AppendFormat("{0} {1}", dt_RTrip.ToShortDateString(), dt_RTrip.ToShortTimeString());
@@ -1455,7 +1453,7 @@ using IU_LogDataRS.Properties;
             if ((IsBeginRTrip == false) && (RTripInfo.ms_time_start != 0))
             {
                 sbText.Length = 0;
-                dt_RTrip = new DateTime(ticks1970 + RTripInfo.ms_time_start * 10000000L, DateTimeKind.Utc);
+                dt_RTrip = new DateTime(ticks1970 + RTripInfo.ms_time_start * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
                 sbText.AppendFormat("{0} {1}", dt_RTrip.ToShortDateString(), dt_RTrip.ToShortTimeString());
                 txtBeginRTrip.Text = sbText.ToString();
                 IsBeginRTrip = true;
@@ -1477,7 +1475,7 @@ using IU_LogDataRS.Properties;
             }
             else if (rec_TypeCmd == ET_WIFI_PAR22)
             {
-                dt_RTrip = new DateTime(ticks1970 + ms_time_t * 10000000L, DateTimeKind.Utc);
+                dt_RTrip = new DateTime(ticks1970 + ms_time_t * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
 
                 RTripInfo.ms_time_start = ms_time_t;
                 RTripInfo.dt_RTrip = dt_RTrip;
@@ -1638,7 +1636,7 @@ using IU_LogDataRS.Properties;
             if ( (IsBeginRTrip == false) && (RTripInfo.ms_time_start != 0) )
             {
                 sbText.Length = 0;
-                dt_RTrip = new DateTime(ticks1970 + RTripInfo.ms_time_start * 10000000L, DateTimeKind.Utc);
+                dt_RTrip = new DateTime(ticks1970 + RTripInfo.ms_time_start * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
                 sbText.AppendFormat("{0} {1}", dt_RTrip.ToShortDateString(), dt_RTrip.ToShortTimeString());
                 txtBeginRTrip.Text = sbText.ToString();
                 IsBeginRTrip = true;
